@@ -22,8 +22,9 @@ namespace Classmate.Example
 			oTables.Execute(default(__Usual), default(__Usual), aArgs.Length > 3 ? aArgs[3] : "%", "TABLE");
 			for (; !oTables.EOF; oTables.Skip())
 			{
-				Console.WriteLine(oTables.FieldGet("TABLE_NAME"));
-				oColumns.Execute(default(__Usual), default(__Usual), oTables.FieldGet("TABLE_NAME"), default(__Usual));
+				string cTable = oTables.FieldGet("TABLE_NAME");
+				Console.WriteLine(cTable);
+				oColumns.Execute(default(__Usual), default(__Usual), cTable, default(__Usual));
 				for (; !oColumns.EOF; oColumns.Skip())
 				{
 					Console.WriteLine("\t" + oColumns.FieldGet("COLUMN_NAME") + " " + oColumns.FieldGet("TYPE_NAME"));

@@ -48,16 +48,16 @@ namespace Classmate_Sql
 				CmFunctions.ThrowOutOfMemoryError("GUI");
 			}
 
-			short wCount;
-			short wCount1;
+			short nNativeError;
+			short nMsgLen;
 
-			// Only one error record is read per call. wCount receives the driver's native error
-			// code, which becomes Gencode. The message size passed is 511, one less than the
+			// Only one error record is read per call. nNativeError receives the driver's native
+			// error code, which becomes Gencode. The message size passed is 511, one less than the
 			// buffer.
-			Win32.SQLError(hEnv, hDbc, hStmt, new __Psz((IntPtr)pGenCode), &wCount,
-							new __Psz((IntPtr)pMsg), (short)511, &wCount1);
+			Win32.SQLError(hEnv, hDbc, hStmt, new __Psz((IntPtr)pGenCode), &nNativeError,
+							new __Psz((IntPtr)pMsg), (short)511, &nMsgLen);
 
-			oError.Gencode			= (uint)wCount;
+			oError.Gencode			= (uint)nNativeError;
 			oError.SubCodeText		= RT.Psz2String(new __Psz((IntPtr)pGenCode));
 			oError.Description		= RT.Psz2String(new __Psz((IntPtr)pMsg));
 
@@ -77,7 +77,7 @@ namespace Classmate_Sql
 		public static unsafe short MySqlExecDirect(string cSQL, void* hStmt)
 		{
 			void* pszSql;
-			short wCount;
+			short nRc;
 
 			__Usual uRes;
 			// The hook may rewrite the statement. Only a non-empty string result replaces cSQL;
@@ -94,16 +94,16 @@ namespace Classmate_Sql
 				CmFunctions.ThrowOutOfMemoryError("GUI");
 			}
 
-			wCount = Win32.SQLExecDirect(hStmt, new __Psz((IntPtr)pszSql), (int)Core.SLen(cSQL));
+			nRc = Win32.SQLExecDirect(hStmt, new __Psz((IntPtr)pszSql), (int)Core.SLen(cSQL));
 
 			RT.MemFree((IntPtr)pszSql);
-			return wCount;
+			return nRc;
 		}
 
 		public static unsafe short MySqlPrepare(string cSQL, void* hStmt)
 		{
 			void* pszSql;
-			short wCount;
+			short nRc;
 
 			__Usual uRes;
 			// Prepared statements go through the same rewrite hook as MySqlExecDirect.
@@ -114,10 +114,10 @@ namespace Classmate_Sql
 			}
 
 			pszSql = (void*)RT.StringAlloc(cSQL);
-			wCount = Win32.SQLPrepare(hStmt, new __Psz((IntPtr)pszSql), (int)Core.SLen(cSQL));
+			nRc = Win32.SQLPrepare(hStmt, new __Psz((IntPtr)pszSql), (int)Core.SLen(cSQL));
 
 			RT.MemFree((IntPtr)pszSql);
-			return wCount;
+			return nRc;
 		}
 
 		public static unsafe void _DeleteFile(string cFile)
@@ -335,7 +335,7 @@ namespace Classmate
 
 		public virtual unsafe bool Connect(string cDataSource, string cUserID, string cPassword)
 		{
-			short wCount;
+			short nRc;
 			void* pszSource, pszUserID, pszPassword;
 
 			// An existing connection is kept and the arguments are ignored, with no reconnect.
@@ -352,13 +352,13 @@ namespace Classmate
 			pszSource		= (void*)RT.StringAlloc(cDataSource);
 			pszUserID		= (void*)RT.StringAlloc(cUserID);
 			pszPassword		= (void*)RT.StringAlloc(cPassword);
-			wCount			= Win32.SQLConnect(this.hDbc, new __Psz((IntPtr)pszSource), (short)Core.SLen(cDataSource),
+			nRc				= Win32.SQLConnect(this.hDbc, new __Psz((IntPtr)pszSource), (short)Core.SLen(cDataSource),
 										new __Psz((IntPtr)pszUserID), (short)Core.SLen(cUserID), new __Psz((IntPtr)pszPassword), (short)Core.SLen(cPassword));
 			RT.MemFree((IntPtr)pszSource);
 			RT.MemFree((IntPtr)pszUserID);
 			RT.MemFree((IntPtr)pszPassword);
 
-			if (!Classmate_Sql.Functions.SQLSuccess(wCount))
+			if (!Classmate_Sql.Functions.SQLSuccess(nRc))
 			{
 				return false;
 			}
@@ -394,7 +394,7 @@ namespace Classmate
 
 		public virtual unsafe bool DriverConnect(void* hWnd, string cConnStr, int nFlags)
 		{
-			short wCount;
+			short nRc;
 			void* pszConnStr, pszConnStrOut;
 			int nPos, nPos2;
 			short nLen;
@@ -423,11 +423,11 @@ namespace Classmate
 			}
 
 			pszConnStr		= (void*)RT.StringAlloc(cConnStr);
-			wCount			= Win32.SQLDriverConnect(this.hDbc, hWnd, new __Psz((IntPtr)pszConnStr), (short)Core.SLen(cConnStr),
+			nRc				= Win32.SQLDriverConnect(this.hDbc, hWnd, new __Psz((IntPtr)pszConnStr), (short)Core.SLen(cConnStr),
 												new __Psz((IntPtr)pszConnStrOut), (short)SQL_MAX_DSN_LENGTH, &nLen, (ushort)nFlags);
 			// The data source, user and password fields change only when the connection succeeds.
 			// Keys missing from the returned string leave their fields as they were.
-			if (Classmate_Sql.Functions.SQLSuccess(wCount))
+			if (Classmate_Sql.Functions.SQLSuccess(nRc))
 			{
 				this.lConnected		= true;
 				this.cConnectString	= RT.Psz2String(new __Psz((IntPtr)pszConnStrOut));
@@ -480,7 +480,7 @@ namespace Classmate
 
 			RT.MemFree((IntPtr)pszConnStrOut);
 			RT.MemFree((IntPtr)pszConnStr);
-			return Classmate_Sql.Functions.SQLSuccess(wCount);
+			return Classmate_Sql.Functions.SQLSuccess(nRc);
 		}
 
 		public virtual unsafe bool EndTransaction()
@@ -546,12 +546,12 @@ namespace Classmate
 
 		public virtual unsafe bool IsFunction(ushort nFunction)
 		{
-			ushort wCount;
-			if (Classmate_Sql.Functions.SQLSuccess(Win32.SQLGetFunctions(this.hDbc, nFunction, &wCount)))
+			ushort wSupported;
+			if (Classmate_Sql.Functions.SQLSuccess(Win32.SQLGetFunctions(this.hDbc, nFunction, &wSupported)))
 			{
 				// True only when the call succeeds and the driver reports the function as
 				// supported.
-				return wCount > 0;
+				return wSupported > 0;
 			}
 			return false;
 		}

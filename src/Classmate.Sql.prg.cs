@@ -567,9 +567,9 @@ namespace Classmate
 			{
 				short nLen;
 				void* pszBuf;
-				string cQuoteChar;
+				string cSeparator;
 
-				cQuoteChar	= "";
+				cSeparator	= "";
 				if ((pszBuf = (void*)RT.MemAlloc(10)) == null)
 				{
 					CmFunctions.ThrowOutOfMemoryError("GUI");
@@ -577,14 +577,14 @@ namespace Classmate
 
 				if (Classmate_Sql.Functions.SQLSuccess(this.GetInfo(SQL_QUALIFIER_NAME_SEPARATOR, pszBuf, 10, &nLen)))
 				{
-					cQuoteChar = RT.Psz2String(new __Psz((IntPtr)pszBuf));
+					cSeparator = RT.Psz2String(new __Psz((IntPtr)pszBuf));
 				}
 				else
 				{
-					cQuoteChar = "";
+					cSeparator = "";
 				}
 				RT.MemFree((IntPtr)pszBuf);
-				return cQuoteChar;
+				return cSeparator;
 			}
 		}
 

@@ -684,12 +684,12 @@ namespace Classmate
 			}
 
 			this.LEOF = false;
-			uint dwRow;
-			ushort ws;
+			uint dwRowCount;
+			ushort wRowStatus;
 
 			// An empty result (SQL_NO_DATA) still returns true, positioned on the ghost record.
 			// Any other fetch failure returns false.
-			nRc = Win32.SQLExtendedFetch(this.oStatement.HStatement, SqlDefines.SQL_FETCH_NEXT, 0, &dwRow, &ws);
+			nRc = Win32.SQLExtendedFetch(this.oStatement.HStatement, SqlDefines.SQL_FETCH_NEXT, 0, &dwRowCount, &wRowStatus);
 			if (!Classmate_Sql.Functions.SQLSuccess(nRc))
 			{
 				this._GotoGhostRecord();
@@ -780,10 +780,10 @@ namespace Classmate
 			}
 
 			this.LEOF = false;
-			uint dwRow;
-			ushort ws;
+			uint dwRowCount;
+			ushort wRowStatus;
 
-			nRc = Win32.SQLExtendedFetch(this.oStatement.HStatement, SqlDefines.SQL_FETCH_NEXT, 0, &dwRow, &ws);
+			nRc = Win32.SQLExtendedFetch(this.oStatement.HStatement, SqlDefines.SQL_FETCH_NEXT, 0, &dwRowCount, &wRowStatus);
 			if (!Classmate_Sql.Functions.SQLSuccess(nRc))
 			{
 				this._GotoGhostRecord();

@@ -135,11 +135,11 @@ namespace Classmate
 
 		public virtual unsafe bool Skip()
 		{
-			uint dwRow;
-			ushort ws;
+			uint dwRowCount;
+			ushort wRowStatus;
 
 			// A failed fetch, SQL_NO_DATA past the last row among them, leaves the result set at EOF.
-			if (Classmate_Sql.Functions.SQLSuccess(Win32.SQLExtendedFetch(this.oStatement.HStatement, SqlDefines.SQL_FETCH_NEXT, 0, &dwRow, &ws)))
+			if (Classmate_Sql.Functions.SQLSuccess(Win32.SQLExtendedFetch(this.oStatement.HStatement, SqlDefines.SQL_FETCH_NEXT, 0, &dwRowCount, &wRowStatus)))
 			{
 				this._FetchData();
 				return true;

@@ -683,7 +683,7 @@ namespace Classmate
 				return false;
 			}
 
-			this.LEOF = false;
+			this.lEOF = false;
 			uint dwRowCount;
 			ushort wRowStatus;
 
@@ -779,7 +779,7 @@ namespace Classmate
 				return false;
 			}
 
-			this.LEOF = false;
+			this.lEOF = false;
 			uint dwRowCount;
 			ushort wRowStatus;
 

@@ -50,14 +50,14 @@ namespace Classmate
 		private const int IND_SIZE			= 8;	// the SQLLEN length indicator ahead of each column's text
 
 		protected cSQLStatement oStatement;
-		protected bool LEOF;
+		protected bool lEOF;
 		protected string[] aFieldNames	= new string[0];
 		protected string[] aValues		= new string[0];
 		protected IntPtr[] aBuffers		= new IntPtr[0];
 
 		public virtual bool EOF
 		{
-			get { return this.LEOF; }
+			get { return this.lEOF; }
 		}
 
 		public virtual cSQLStatement Statement
@@ -123,7 +123,7 @@ namespace Classmate
 
 		public virtual void _GotoGhostRecord()
 		{
-			this.LEOF		= true;
+			this.lEOF		= true;
 			this.aValues	= new string[this.aFieldNames.Length];
 		}
 

@@ -55,7 +55,7 @@ namespace Classmate_Sql
 			// error code, which becomes Gencode. The message size passed is 511, one less than the
 			// buffer.
 			Win32.SQLError(hEnv, hDbc, hStmt, new __Psz((IntPtr)pGenCode), &nNativeError,
-							new __Psz((IntPtr)pMsg), (short)511, &nMsgLen);
+							new __Psz((IntPtr)pMsg), 511, &nMsgLen);
 
 			oError.Gencode			= (uint)nNativeError;
 			oError.SubCodeText		= RT.Psz2String(new __Psz((IntPtr)pGenCode));
@@ -145,7 +145,7 @@ namespace Classmate_Sql
 					byte[] nameBuffer = new byte[MAX_PATH];
 					fixed (byte* lpName = &nameBuffer[0])
 					{
-						if (Win32.GetTempPath((uint)MAX_PATH, new __Psz((IntPtr)lpPathBuffer)) == 0)
+						if (Win32.GetTempPath(MAX_PATH, new __Psz((IntPtr)lpPathBuffer)) == 0)
 						{
 							return "";
 						}
@@ -216,10 +216,10 @@ namespace Classmate
 
 		public unsafe cSQLConnection()
 		{
-			this.cDataSource	= this.cDataSource ?? "";
-			this.cUserID		= this.cUserID ?? "";
-			this.cPassword		= this.cPassword ?? "";
-			this.cConnectString	= this.cConnectString ?? "";
+			this.cDataSource	= "";
+			this.cUserID		= "";
+			this.cPassword		= "";
+			this.cConnectString	= "";
 			this.hEnv			= null;
 			this.hDbc			= null;
 			this.lConnected		= false;
@@ -244,7 +244,7 @@ namespace Classmate
 			if (this.hEnv == null)
 			{
 				hObject = null;
-				if (!Classmate_Sql.Functions.SQLSuccess(Win32.SQLAllocEnv((void*)(&hObject))))
+				if (!Classmate_Sql.Functions.SQLSuccess(Win32.SQLAllocEnv(&hObject)))
 				{
 					return false;
 				}
@@ -255,7 +255,7 @@ namespace Classmate
 			if (this.hDbc == null)
 			{
 				hObject = null;
-				if (!Classmate_Sql.Functions.SQLSuccess(Win32.SQLAllocConnect(this.hEnv, (void*)(&hObject))))
+				if (!Classmate_Sql.Functions.SQLSuccess(Win32.SQLAllocConnect(this.hEnv, &hObject)))
 				{
 					return false;
 				}

@@ -22,7 +22,7 @@ namespace Classmate
 			// The connection is held so that it is not finalized, and closed, while the statement is in use.
 			// The handle stays null when the connection cannot allocate one.
 			this.oConnection = oConnection;
-			if (Classmate_Sql.Functions.SQLSuccess(Win32.SQLAllocStmt(oConnection.HConnection, (void*)(&hObject))))
+			if (Classmate_Sql.Functions.SQLSuccess(Win32.SQLAllocStmt(oConnection.HConnection, &hObject)))
 			{
 				this.hStmt = hObject;
 			}
